@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -53,14 +54,20 @@ namespace CCWirelessServerToolsBase.Tests
             }
         }
 
-        private class RecordingContext : SynchronizationContext
+        private class QueueingContext : SynchronizationContext
         {
-            public int Posts;
+            private readonly BlockingCollection<Action> _Posted = new BlockingCollection<Action>();
 
             public override void Post(SendOrPostCallback d, object state)
             {
-                Posts++;
-                d(state);
+                _Posted.Add(() => d(state));
+            }
+
+            public Action NextPosted()
+            {
+                Action posted;
+                Assert.True(_Posted.TryTake(out posted, TimeSpan.FromSeconds(10)), "nothing posted");
+                return posted;
             }
         }
 
@@ -136,12 +143,45 @@ namespace CCWirelessServerToolsBase.Tests
         }
 
         [Fact]
+        public void ALaterCommandDropsAPendingConnectAttempt()
+        {
+            var previous = SynchronizationContext.Current;
+            var listener = Listen();
+            try
+            {
+                var context = new QueueingContext();
+                SynchronizationContext.SetSynchronizationContext(context);
+                var vm = new ToolViewModel(Address(listener));
+
+                vm.ConnectCommand.Execute(null);
+                var dropped = context.NextPosted();
+                vm.DisconnectCommand.Execute(null);
+                dropped();
+                vm.ConnectDisconnectCommand.Execute(null);
+                var replaced = context.NextPosted();
+                vm.ConnectCommand.Execute(null);
+                var current = context.NextPosted();
+                replaced();
+                current();
+
+                Assert.Null(vm.Error);
+                Assert.Equal(ConnectionState.Connected, vm.ConnectionState);
+                Assert.Single(vm.Events, "OnConnected");
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void SyncContextHelperPostsToTheCallersContext()
         {
             var previous = SynchronizationContext.Current;
             try
             {
-                var context = new RecordingContext();
+                var context = new QueueingContext();
                 SynchronizationContext.SetSynchronizationContext(context);
                 var results = new List<object>();
                 IAsyncResult asyncResult = Task.FromResult(0);
@@ -149,7 +189,9 @@ namespace CCWirelessServerToolsBase.Tests
                 new AsyncCallback(ar => results.Add(ar)).SyncContextCallback()(asyncResult);
                 new TimerCallback(state => results.Add(state)).SyncContextTimerCallback()("tick");
 
-                Assert.Equal(2, context.Posts);
+                Assert.Empty(results);
+                context.NextPosted()();
+                context.NextPosted()();
                 Assert.Equal(new object[] { asyncResult, "tick" }, results);
 
                 SynchronizationContext.SetSynchronizationContext(null);

@@ -120,7 +120,7 @@ namespace CCWirelessServerToolsBase.ViewModel_Base
                 {
                 }
 
-                Socket.BeginConnect(serverAddress, serverPort, new AsyncCallback(ConnectCallback).SyncContextCallback(), null);
+                Socket.BeginConnect(serverAddress, serverPort, new AsyncCallback(ConnectCallback).SyncContextCallback(), Socket);
             }
             catch(Exception ex)
             {
@@ -130,6 +130,10 @@ namespace CCWirelessServerToolsBase.ViewModel_Base
 
 		private void ConnectCallback(IAsyncResult ar)
 		{
+            // A later Connect or Disconnect has closed this attempt's socket already.
+            if (ar.AsyncState != Socket)
+                return;
+
             try
             {
                 Socket.EndConnect(ar);
