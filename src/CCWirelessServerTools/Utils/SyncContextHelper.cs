@@ -20,7 +20,7 @@ namespace CCWirelessServerToolsBase.Utils
 		    if (sc == null)
 		        return callback;
 
-			return asyncResult => sc.Post(result => callback(result), asyncResult);
+			return state => sc.Post(result => callback(result), state);
 		}
 	}
 }
